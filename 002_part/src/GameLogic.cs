@@ -68,11 +68,11 @@ public class GameLogic : MonoBehaviour {
 	private string gameType = "race";
 	
 	private float gamefieldSpeed = 0.03f;
-	private int gamefieldXMin = -40;
-	private int gamefieldXMax = 40;
-	private int gamefieldYMin = -40;
-	private int gamefieldYStart = 20;
-	private int gamefieldYMax = 40;
+	private float gamefieldXMin = -40;
+	private float gamefieldXMax = 40;
+	private float gamefieldYMin = -40;
+	private float gamefieldYStart = 20;
+	private float gamefieldYMax = 40;
 	
 	private string gameMessageType = "";
 	
@@ -231,30 +231,30 @@ public class GameLogic : MonoBehaviour {
 		}
 	}
 	
-	public void SetSpeed(int arg) {
-		// The integer is stored as float speed and sent to every existing runner.
+	public void SetSpeed(float arg) {
+		// The speed is stored and sent to every existing runner.
 		this.gamefieldSpeed = arg;
 		
 		UpdateAllClients();
 	}	
 	
-	public void SetMinPositionX(int arg) {
+	public void SetMinPositionX(float arg) {
 		this.gamefieldXMin = arg;	
 	}
 	
-	public void SetMinPositionY(int arg) {
+	public void SetMinPositionY(float arg) {
 		this.gamefieldYMin = arg;	
 	}
 	
-	public void SetMaxPositionX(int arg) {
+	public void SetMaxPositionX(float arg) {
 		this.gamefieldXMax = arg;	
 	}	
 	
-	public void SetMaxPositionY(int arg) {
+	public void SetMaxPositionY(float arg) {
 		this.gamefieldYMax = arg;	
 	}	
 	
-	public void SetStartHeight(int arg) {
+	public void SetStartHeight(float arg) {
 		this.gamefieldYStart = arg;	
 	}
 	
@@ -264,7 +264,7 @@ public class GameLogic : MonoBehaviour {
 	/// already converted value.
 	/// </summary>
 	public void StartLevel() {
-		int hIs = this.gamefieldYMax-this.gamefieldYMin;
+		float hIs = this.gamefieldYMax-this.gamefieldYMin;
 		this.gamefieldYStart = this.gamefieldYMin + (hIs*this.gamefieldYStart);
 		
 		print("StartLevel("+this.gamefieldXMin+","+this.gamefieldYMin+"/"+this.gamefieldYMin+","+this.gamefieldYMax+") - "+this.gamefieldYStart);
@@ -681,6 +681,7 @@ public class GameLogic : MonoBehaviour {
 	
 	// Update is called once per frame
 	public void Update () {
+		this.DoGameMessageUpdate();
 		
 		// Keyboard test players use ids "42" and "2001". The first left press also names player 42
 		// once.
@@ -688,7 +689,7 @@ public class GameLogic : MonoBehaviour {
 			DoAction("[actionleftstart]", "42", "");
 			if(!firstUsedCursor) {
 				firstUsedCursor = true;
-				DoAction("[setname:PLAYERLEFT]", "42", "");
+				DoAction("/[setname:PLAYERLEFT]", "42", "");
 			}
 		}
 		
@@ -941,7 +942,8 @@ public class GameLogic : MonoBehaviour {
 	}
 	
 	public string GetPlayerName(string deviceId) {
-		return "aha";
+		Runner tmpPlayerObj = getPlayerScriptByDeviceId(deviceId);
+		return tmpPlayerObj==null ? "" : tmpPlayerObj.deviceNickname;
 	}
 	
 	public Runner getPlayerScriptByDeviceId(string deviceId) {
@@ -1065,6 +1067,7 @@ public class GameLogic : MonoBehaviour {
 		GameObject ticker = GameObject.Find("ticker");
 		tk2dTextMesh tickerScript = ticker.GetComponent<tk2dTextMesh>();
 		tickerScript.text = "+++FIGHT!RUN!+++";
+		tickerScript.Commit();
 	}
 	
 	public void FixedUpdate () {
@@ -1251,7 +1254,9 @@ public class GameLogic : MonoBehaviour {
 		}
 	}
 	
-	// DO FUNCTIOON
+	// Routes "{deviceId} action" to that phone's reply queue.
 	public void GameLogicToClient(string clientandaction) {
+		int posFinish = clientandaction.IndexOf("} ");
+		webserverObjectScript.AddNewActionToClient(clientandaction.Substring(1, posFinish-1), clientandaction.Substring(posFinish+2));
 	}
 }

@@ -696,6 +696,9 @@ public class Runner : MonoBehaviour
 			if (!shootType.Equals(string.Empty)) {
 				UpdateGUI();
 				
+				GameObject shot = (GameObject) Instantiate(extraPrefabShoot, transform.position, Quaternion.identity);
+				shot.SendMessage("StartShoot", shootType);
+				
 				shootType = string.Empty;
 				
 				UpdateGUI();	
@@ -799,17 +802,16 @@ public class Runner : MonoBehaviour
 	
 	public string GetActionOrValue(string actionandvalue, bool flagAction)
 	{
-		// Strips the first and last characters (the brackets) before splitting, so the input must
-		// be at least two characters long or Substring throws. "[setname:Bob]" becomes
-		// "setname:Bob".
+		// Commands with a value come in the web form "/[setname:Bob]": the first and last
+		// characters are stripped before splitting, so the input must be at least two characters
+		// long or Substring throws. "/[setname:Bob]" becomes "[setname:Bob".
 		string myCommandAction = actionandvalue.Substring(1, actionandvalue.Length-2);
 		int slpitCharPosition = myCommandAction.IndexOf(":");
 		
 		if (slpitCharPosition != -1) {
-			// Starts at index 1, so the first character of the action is dropped as well:
-			// "setname:Bob" yields action "etname" and value "Bob". The returned action is
-			// "[etname]", never "[setname]", so callers comparing against "[setname]" or
-			// "[setcolor]" depend on this exact slicing.
+			// Starts at index 1, so the "[" is dropped as well: "[setname:Bob" yields action
+			// "setname" and value "Bob", returned as "[setname]". A command without the leading
+			// "/" loses its first letter instead ("[etname]") and matches nothing.
 			string retAction = myCommandAction.Substring(1, slpitCharPosition-1);
 			string retValue = myCommandAction.Substring(slpitCharPosition+1);
 			
@@ -1047,7 +1049,7 @@ public class Runner : MonoBehaviour
 		}
 		
 		if (triggerName.IndexOf("Ball") != -1) {
-
+			other.gameObject.SendMessage("StartKick");
 		}
 		
 		bool flagStop = false;

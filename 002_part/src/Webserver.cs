@@ -194,7 +194,7 @@ public class Webserver : MonoBehaviour
 
                 // SendMessage is a Unity call, so it has to run here on the main thread and not in
                 // the client threads.
-                gameLogicObject.SendMessage("InputServiceToGameLogicDoActionWebserver", found);
+                gameLogicObjectScript.SendMessage("InputServiceToGameLogicDoActionWebserver", found);
 
             }
             arrayActionIndex = lenArrCounter;
