@@ -218,7 +218,7 @@ namespace UnityEngine
 
 		private static void Call(MonoBehaviour script, string methodName, params object[] args)
 		{
-			if (script == null || !script.gameObject.activeInHierarchy) {
+			if (!script.gameObject.activeInHierarchy) {
 				return;
 			}
 			MethodInfo method = script.GetType().GetMethod(methodName, AnyInstance);
@@ -242,7 +242,7 @@ namespace UnityEngine
 			for (int i = 0; i < colliders.Count; i++) {
 				for (int j = i + 1; j < colliders.Count; j++) {
 					Collider a = colliders[i], b = colliders[j];
-					if (a == null || b == null || !a.gameObject.activeInHierarchy || !b.gameObject.activeInHierarchy || !a.Overlaps(b)) {
+					if (!a.gameObject.activeInHierarchy || !b.gameObject.activeInHierarchy || !a.Overlaps(b)) {
 						continue;
 					}
 					Tuple<Collider, Collider> pair = Tuple.Create(a, b);
