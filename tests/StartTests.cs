@@ -46,6 +46,13 @@ public class StartTests
 		byte[] iconFile = File.ReadAllBytes(htdocs + "favicon.png");
 		Assert.Contains("Content-Type: image/png\r\nContent-Length: " + iconFile.Length + "\r\n", icon);
 		Assert.Equal(iconFile, System.Text.Encoding.GetEncoding("iso-8859-1").GetBytes(Body(icon)));
+		// Served files are closed again.
+		File.Open(htdocs + "favicon.png", FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+		File.Open(htdocs + "index.html", FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+
+		File.WriteAllText(htdocs + "style.css", "body { color: red; }");
+		Assert.Contains("Content-Type: text/css\r\n\r\nbody { color: red; }", Play.Http("style.css"));
+		File.Delete(htdocs + "style.css");
 	}
 
 	[Fact]

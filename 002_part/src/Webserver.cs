@@ -34,8 +34,8 @@ public class Webserver : MonoBehaviour
 	public GameObject gameLogicObject;
 	public GameLogic gameLogicObjectScript;
 	private UnityEngine.Object[] poolDocuments;
-	public ArrayList arrActions=new ArrayList();
-	public ArrayList arrActionsToClient=new ArrayList();
+	public ArrayList arrActions=ArrayList.Synchronized(new ArrayList());
+	public ArrayList arrActionsToClient=ArrayList.Synchronized(new ArrayList());
 	public int  arrayActionIndex=0;
 	public int  arrayActionToClientIndex=0;
 
@@ -91,7 +91,7 @@ public class Webserver : MonoBehaviour
                }
                if(fileType.Equals("css"))
                {
-                    return "text/plain";
+                    return "text/css";
                }
                if(fileType.Equals("js"))
                {
@@ -248,6 +248,7 @@ public class Webserver : MonoBehaviour
 	    catch(SocketException)
 	    {
 	       print("Sorry could not start (expception)");
+	       return;
 	    } // catch tcp
 	    
 	   while(true)
@@ -476,7 +477,7 @@ public class Webserver : MonoBehaviour
 						       {
 						        webfrontendClientStr2="text/plain";
 						       } // if empty 
-						       if(webfrontendClientStr2.Equals("text/plain")==true || webfrontendClientStr2.Equals("text/html")==true  )
+						       if(webfrontendClientStr2.Equals("text/plain")==true || webfrontendClientStr2.Equals("text/html")==true || webfrontendClientStr2.Equals("text/css")==true )
 						       {
 
 						       // Response as html headers
@@ -498,6 +499,7 @@ public class Webserver : MonoBehaviour
 						       			  // can be used for simpel esay html template coding
 						       			  StreamReader read =new StreamReader(webServeFolder);
 						       			  string readHtmlTemplate=read.ReadToEnd();
+						       			  read.Close();
 						       			  
 						       			  // Replace the path like http://xxx.xxx.xxx.xxx/
 						       			  readHtmlTemplate=readHtmlTemplate.Replace("[GameEngineIPSlash]", "http://"+currentIpAddress+":"+port+"/");
@@ -537,7 +539,8 @@ public class Webserver : MonoBehaviour
 						       		   SendMessage(  clientStream, http_header);
 						       			  
 						       			  
-						              System.IO.Stream input_stream=System.IO.File.OpenRead(webServeFolder); 
+						              using(System.IO.Stream input_stream=System.IO.File.OpenRead(webServeFolder))
+						              {
 
 						             int buffer_length=255;
 						             int bytes_read=0;
@@ -563,6 +566,7 @@ public class Webserver : MonoBehaviour
 						               
 						              } // write less  
 						             } // while 
+						              } // using input_stream
 
 
 						             clientStream.Flush();
@@ -648,10 +652,12 @@ public class Webserver : MonoBehaviour
       {
       
      // Matching entries are marked done rather than removed, so each one is returned once, in the
-     // order it was added, and the list keeps growing.
+     // order it was added, and the list keeps growing. Client threads poll at once, so each takes
+     // the list's lock and keeps its own entry.
+     lock(arrActionsToClient.SyncRoot)
      for(int i=0; i<arrActionsToClient.Count; i++)
      {
-       tmpObj=(Webserver.ActionToWebserverClient)arrActionsToClient[i];
+       Webserver.ActionToWebserverClient tmpObj=(Webserver.ActionToWebserverClient)arrActionsToClient[i];
        if(tmpObj.strClient.Equals(actionclient)==true &&  tmpObj.flagDone==false)
        {
          tmpObj.flagDone=true;
