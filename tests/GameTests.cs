@@ -296,8 +296,8 @@ public class GameTests
 		Play.Key("x");
 		Runner anna = Play.Join("anna", -15, -20);
 		Runner bert = Play.Join("bert", 15, -20);
-		Play.Logic.DoAction("/[setname:ANNA]", "anna", "");
-		Play.Logic.DoAction("/[setname:BERT]", "bert", "");
+		Play.Logic.DoAction("[setname:ANNA]", "anna", "");
+		Play.Logic.DoAction("[setname:BERT]", "bert", "");
 		Play.Frames(2);
 		bert.score = 5;
 
@@ -317,7 +317,7 @@ public class GameTests
 		Play.Level1();
 		Play.Key("x");
 		Runner winner = Play.Join("win", 15, -20);
-		Play.Logic.DoAction("/[setname:CHAMP]", "win", "");
+		Play.Logic.DoAction("[setname:CHAMP]", "win", "");
 		Play.Frames(1);
 		winner.score = 100;
 
@@ -366,7 +366,7 @@ public class GameTests
 
 		Play.Seconds(5.1f);
 		Assert.Equal(new Vector3(-50, -50, 0), At("comingin"));
-		Play.Logic.DoAction("/[setname:RENAMED]", "new", "");
+		Play.Logic.DoAction("[setname:RENAMED]", "new", "");
 		Play.Frames(1);
 
 		Assert.Equal(runner.transform.position.x, At("comingin").x, 3);

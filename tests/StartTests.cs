@@ -73,6 +73,9 @@ public class StartTests
 		Play.Http("?action=abc_actionrightstop");
 		Play.Frames(2);
 		Assert.Equal(-2.25f, runner.transform.position.x, 3);
+		Play.Http("?action=abc_actionleft");
+		Play.Frames(1);
+		Assert.DoesNotContain("runnername: NR.3", Play.Output.ToString());
 
 		Play.Http("?action=abc_setname%3AJoe");
 		Play.Http("?action=abc_setcolor%3A51%2C102%2C255");

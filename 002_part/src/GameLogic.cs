@@ -493,7 +493,7 @@ public class GameLogic : MonoBehaviour {
 			fromPos = actionPurified.IndexOf("/"+keyIs);
 			if(fromPos!=-1) {
 				action = keyIs;
-				actionValue = ""+actionPurified.Substring(fromPos+keyIs.Length);
+				actionValue = ""+actionPurified.Substring(fromPos+1+keyIs.Length);
 				doBreak = true;
 			}
 		
@@ -501,7 +501,7 @@ public class GameLogic : MonoBehaviour {
 			fromPos = actionPurified.IndexOf("/"+keyIs);
 			if(fromPos!=-1) {
 				action = keyIs;
-				actionValue = ""+actionPurified.Substring(fromPos+keyIs.Length);
+				actionValue = ""+actionPurified.Substring(fromPos+1+keyIs.Length);
 				doBreak = true;
 			}
 		}
@@ -514,7 +514,7 @@ public class GameLogic : MonoBehaviour {
 			action = keyIs;
 			int posFinish = actionPurified.IndexOf("]");			
 			if(posFinish!=-1 && fromPos<posFinish) {
-				action = actionPurified.Substring(fromPos,posFinish-fromPos)+"]";
+				action = actionPurified.Substring(fromPos+1,posFinish-fromPos-1)+"]";
 			}
 			
 			
@@ -530,7 +530,7 @@ public class GameLogic : MonoBehaviour {
 			action = keyIs;
 			int posFinish = actionPurified.IndexOf("]");			
 			if(posFinish!=-1 && fromPos<posFinish) {
-				action = actionPurified.Substring(fromPos,posFinish-fromPos)+"]";
+				action = actionPurified.Substring(fromPos+1,posFinish-fromPos-1)+"]";
 			}
 			
 			
@@ -689,7 +689,7 @@ public class GameLogic : MonoBehaviour {
 			DoAction("[actionleftstart]", "42", "");
 			if(!firstUsedCursor) {
 				firstUsedCursor = true;
-				DoAction("/[setname:PLAYERLEFT]", "42", "");
+				DoAction("[setname:PLAYERLEFT]", "42", "");
 			}
 		}
 		

@@ -802,17 +802,16 @@ public class Runner : MonoBehaviour
 	
 	public string GetActionOrValue(string actionandvalue, bool flagAction)
 	{
-		// Commands with a value come in the web form "/[setname:Bob]": the first and last
-		// characters are stripped before splitting, so the input must be at least two characters
-		// long or Substring throws. "/[setname:Bob]" becomes "[setname:Bob".
+		// Strips the first and last characters (the brackets) before splitting, so the input must
+		// be at least two characters long or Substring throws. "[setname:Bob]" becomes
+		// "setname:Bob".
 		string myCommandAction = actionandvalue.Substring(1, actionandvalue.Length-2);
 		int slpitCharPosition = myCommandAction.IndexOf(":");
 		
 		if (slpitCharPosition != -1) {
-			// Starts at index 1, so the "[" is dropped as well: "[setname:Bob" yields action
-			// "setname" and value "Bob", returned as "[setname]". A command without the leading
-			// "/" loses its first letter instead ("[etname]") and matches nothing.
-			string retAction = myCommandAction.Substring(1, slpitCharPosition-1);
+			// "setname:Bob" yields action "setname" and value "Bob"; the action is returned as
+			// "[setname]".
+			string retAction = myCommandAction.Substring(0, slpitCharPosition);
 			string retValue = myCommandAction.Substring(slpitCharPosition+1);
 			
 			if (flagAction) {
