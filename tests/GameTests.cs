@@ -309,6 +309,11 @@ public class GameTests
 
 		Play.Seconds(3.1f);
 		Assert.False(GameObject.Find("gameMessage").renderer.enabled);
+
+		Play.Logic.DoAction("[destroy]", "bert", "");
+		Play.Frames(2);
+		string output = Play.Output.ToString();
+		Assert.StartsWith("highscore: \n " + anna.score + " ANNA\n", output.Substring(output.LastIndexOf("highscore: ")));
 	}
 
 	[Fact]

@@ -90,6 +90,7 @@ public class StartTests
 		Play.Frames(1);
 		Assert.Null(Play.Logic.CheckForDeviceId("127.0.0.1_abc", ""));
 		Assert.True(runner.displayNameObject == null);
+		Assert.False(runner.activeObject);
 		Play.Frames(5);
 		Assert.DoesNotContain("Exception", Play.Output.ToString());
 	}

@@ -768,6 +768,8 @@ public class GameLogic : MonoBehaviour {
 					if(tmpPlayerObj.activeObject) {
 						tmpPlayerObj.highscorePositionTmp = (activePos+1);
 						activePos++;
+					} else {
+						tmpPlayerObj.highscorePositionTmp = -1;
 					}
 				}
 				

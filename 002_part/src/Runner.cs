@@ -579,7 +579,7 @@ public class Runner : MonoBehaviour
 	private void DoActivity()
 	{
 		// A human player is deactivated after 30 seconds without a command; any command refreshes
-		// timeLastUpdate through LatestUpdateTime and reactivates it here.
+		// timeLastUpdate through LatestUpdateTime and reactivates it here, unless it was destroyed.
 		if (Time.time - timeLastUpdate > timeToBecomeInactive) {
 			if (activeObject == true) {
 				activeObject = false;
@@ -589,7 +589,7 @@ public class Runner : MonoBehaviour
 				wasDeactivated = true;
 			}
 		} else {
-			if (activeObject == false) {
+			if (activeObject == false && !deviceId.EndsWith("_disabled")) {
 				ReactivatePlayer();
 			}
 		}
@@ -665,7 +665,7 @@ public class Runner : MonoBehaviour
 		bool flagCommandFound = false;
 		
 		// Commands for an inactive player are dropped, but DoAction still refreshes the activity
-		// time afterwards, which reactivates the player.
+		// time afterwards, which reactivates a player that was not destroyed.
 		if (!activeObject) {
 			return;
 		}
