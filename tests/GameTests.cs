@@ -234,10 +234,10 @@ public class GameTests
 		Play.Logic.DoAction("[actionshootstart]", "shooter", "");
 		Play.Logic.DoAction("[actionshootstart]", "shooter", "");
 		GameObject shot = GameObject.Find("Shoot(Clone)");
-		float x = shot.transform.position.x;
+		Vector3 start = shot.transform.position;
 		Play.Frames(5);
 
-		Assert.Equal(2f, System.Math.Abs(shot.transform.position.x - x), 3);
+		Assert.Equal(2f, Vector3.Distance(shot.transform.position, start), 3);
 		Assert.Single(Regex.Matches(Play.Output.ToString(), "StartShoot").Cast<Match>());
 	}
 

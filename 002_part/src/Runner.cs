@@ -1113,7 +1113,7 @@ public class Runner : MonoBehaviour
 				// check if player already has a shoot bonus
 				if (shootType.Equals(string.Empty)) {
 					shootType = "up";
-					int shootTypeRnd = Random.Range(0, 2);
+					int shootTypeRnd = Random.Range(0, 3);
 					if (shootTypeRnd == 0) {
 						shootType = "left";	
 					}
@@ -1170,6 +1170,7 @@ public class Runner : MonoBehaviour
 					// one time down second
 					runnerObj = gameLogicObjectScript.getNearestRunnerByIndex(this, "god", "game", 2);
 					if (runnerObj != null) {
+						runnerObj.playerRule = "runner";
 						runnerObj.SetPlayerStatus("death");
 						runnerObj.gameObject.transform.Translate(new Vector3(0f, 
 												-5f,
