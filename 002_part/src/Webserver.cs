@@ -48,7 +48,6 @@ public class Webserver : MonoBehaviour
 		public string strAction="";
 		public bool flagDone=false;
 	}
-	private ActionToWebserverClient tmpObj=new ActionToWebserverClient();
 	#endregion
 
 	#region private methodes
