@@ -1,5 +1,5 @@
 // Stand-in for the Boo and UnityScript runtimes that came with the engine (Boo.Lang is not served
-// by NuGet here): only what the scripts of 001_part call or name in a using.
+// by NuGet here): only what the level components call or name in a using.
 using System;
 
 namespace Boo.Lang.Runtime

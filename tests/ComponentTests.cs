@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// The level components of 001_part on scene objects, run by the engine stand-in's frames.
+// The level components on scene objects, run by the engine stand-in's frames.
 public class ComponentTests
 {
 	[Fact]
