@@ -27,14 +27,13 @@ public class ActivationTrigger : MonoBehaviour {
 	/// </summary>
 	public virtual void OnTriggerEnter(Collider other) {
 		GameObject switcher = other.gameObject;
-		foreach (Transform ch in switcher.transform) {
-			Transform child = ((Transform)(ch));
+		foreach (Transform child in switcher.transform) {
 			string childName = child.gameObject.name;
 			if (childName.IndexOf("[activate]") != -1) {
-				(((child as Component)==null) ? null : ((Component)(child)).gameObject).SetActiveRecursively(true);
+				child.gameObject.SetActiveRecursively(true);
 			}
 			if (childName.IndexOf("[deactivate]") != -1) {
-				(((child as Component)==null) ? null : ((Component)(child)).gameObject).SetActiveRecursively(false);
+				child.gameObject.SetActiveRecursively(false);
 			}
 			if (childName.IndexOf("[restart]") != -1) {
 				// The three axes are restored one at a time, which together put the whole position

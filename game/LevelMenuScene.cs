@@ -10,7 +10,7 @@ public class LevelMenuScene : MonoBehaviour {
 	private float speed;
 	public LevelMenuScene() {
 		// Negative, so the gamefield moves downward.
-		speed = 0 - 0.08F;
+		speed = -0.08F;
 	}
 
 	public virtual void Start() {

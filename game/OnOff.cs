@@ -41,14 +41,13 @@ public class OnOff : MonoBehaviour {
 		if ((Time.time - timeStart) > localSeconds) {
 			activeFlag = !activeFlag;
 			timeStart = Time.time;
-			foreach (Transform ch in transform) {
-				Transform child = ((Transform)(ch));
-				string childName = ((UnityEngine.Object)(child)).name;
+			foreach (Transform child in transform) {
+				string childName = child.name;
 				if (childName.IndexOf("[activate]") != -1) {
-					(((child as Component)==null) ? null : ((Component)(child)).gameObject).SetActiveRecursively(activeFlag);
+					child.gameObject.SetActiveRecursively(activeFlag);
 				}
 				if (childName.IndexOf("[deactivate]") != -1) {
-					(((child as Component)==null) ? null : ((Component)(child)).gameObject).SetActiveRecursively(!activeFlag);
+					child.gameObject.SetActiveRecursively(!activeFlag);
 				}
 			}
 		}

@@ -21,9 +21,9 @@ public class Shoot : MonoBehaviour {
 	/// never destroyed.
 	/// </summary>
 	public virtual void StartShoot(object idirectionType) {
-		print((("StartShoot( " + idirectionType) + " )"));
+		print("StartShoot( " + idirectionType + " )");
 		timeStart = Time.time;
-		directionType = (((idirectionType as string) as string));
+		directionType = idirectionType as string;
 	}
 
 	public virtual void FixedUpdate() {
