@@ -264,8 +264,8 @@ public class GameLogic : MonoBehaviour {
 	/// already converted value.
 	/// </summary>
 	public void StartLevel() {
-		float hIs = this.gamefieldYMax-this.gamefieldYMin;
-		this.gamefieldYStart = this.gamefieldYMin + (hIs*this.gamefieldYStart);
+		float fieldHeight = this.gamefieldYMax-this.gamefieldYMin;
+		this.gamefieldYStart = this.gamefieldYMin + (fieldHeight*this.gamefieldYStart);
 		
 		print("StartLevel("+this.gamefieldXMin+","+this.gamefieldYMin+"/"+this.gamefieldYMin+","+this.gamefieldYMax+") - "+this.gamefieldYStart);
 		this.UpdateAllClients();
@@ -283,12 +283,11 @@ public class GameLogic : MonoBehaviour {
 	}
 	
 	public void UpdateClient(Runner obj) {
-		Runner tmpPlayerObj = obj;
-		tmpPlayerObj.gamefieldXMin = this.gamefieldXMin;		
-		tmpPlayerObj.gamefieldXMax = this.gamefieldXMax;		
-		tmpPlayerObj.gamefieldYMin = this.gamefieldYMin;		
-		tmpPlayerObj.gamefieldYMax = this.gamefieldYMax;	
-		tmpPlayerObj.gameLogicSpeed = this.gamefieldSpeed;	
+		obj.gamefieldXMin = this.gamefieldXMin;		
+		obj.gamefieldXMax = this.gamefieldXMax;		
+		obj.gamefieldYMin = this.gamefieldYMin;		
+		obj.gamefieldYMax = this.gamefieldYMax;	
+		obj.gameLogicSpeed = this.gamefieldSpeed;	
 	}
 	
 	
@@ -328,7 +327,7 @@ public class GameLogic : MonoBehaviour {
 	}
 	
 	public void SetMessagePosition(Vector3 vec) {
-		gameMessage.transform.position = new Vector3(vec.x, vec.y, vec.z);
+		gameMessage.transform.position = vec;
 	}
 	
 	/// <summary>
@@ -336,13 +335,13 @@ public class GameLogic : MonoBehaviour {
 	/// 2 units to the right.
 	/// </summary>
 	public void DoGameMessageUpdate() {			
-		float hIs = Time.time-gameMessageTime;
+		float messageAge = Time.time-gameMessageTime;
 		
-		if(hIs>3) {
+		if(messageAge>3) {
 			gameMessage.renderer.enabled = false;
 		} else {
 			if(gameMessageType.Equals("highscore") && highscoreObjectScript!=null) {
-				this.SetMessagePosition(new Vector3(highscoreObjectScript.gameObject.transform.position.x, highscoreObjectScript.gameObject.transform.position.y, highscoreObjectScript.gameObject.transform.position.z)+new Vector3(2,0,0));
+				this.SetMessagePosition(highscoreObjectScript.transform.position+new Vector3(2,0,0));
 			}
 		}
 	}
@@ -359,7 +358,6 @@ public class GameLogic : MonoBehaviour {
 			int xPos = Screen.width / 2 - sizer / 2;
 			int yPos = Screen.height / 2 - sizer / 2;
 			
-			string strNewIP = "";
 			GUI.Label (new Rect (xPos, yPos, 200, 150), "Actual IP:"+actualServerIp);
 			yPos+= 20;
 			GUI.Label (new Rect (xPos, yPos, 200, 150), "Web: http://"+actualServerIp+":"+webserverPort);
@@ -644,10 +642,6 @@ public class GameLogic : MonoBehaviour {
 			this.addNewPlayerScript(playerObjScript);
 			
 			
-			// The three-step ranking below runs only while the game status is "game". First,
-			// active runners get positions 1..k in list order.
-			int nOffset = this.playerId%7;
-			
 			this.SetRunnerToSpawnPoint(playerObjScript);			
 		
 		
@@ -762,6 +756,8 @@ public class GameLogic : MonoBehaviour {
 			tmpCount = arrPlayers.Count;
 			if(tmpCount>0) {
 				
+				// The ranking runs in three steps, only while the game status is "game". First,
+				// active runners get positions 1..k in list order.
 				int activePos = 0;
 				for(int n=0;n < tmpCount;n++) {
 					Runner tmpPlayerObj = (Runner)arrPlayers[n];
@@ -794,7 +790,6 @@ public class GameLogic : MonoBehaviour {
 					}
 				}
 				
-				string posiiotionTexts = "";
 				for(int n=0;n < tmpCount;n++) {
 					Runner tmpPlayerObj = (Runner)arrPlayers[n];
 					// Third, only runners whose position changed are updated. Becoming number one
@@ -825,34 +820,34 @@ public class GameLogic : MonoBehaviour {
 		
 		int allCount = countGod+countRunner;
 		
-		int returnValue = (allCount)*1/3;
+		int returnValue = allCount/3;
 		
 		if(allCount>4) {
-			returnValue = (allCount)/5;
+			returnValue = allCount/5;
 		}
 		
 		if(allCount>7) {
-			returnValue = (allCount)/6;
+			returnValue = allCount/6;
 		}
 		
 		if(allCount>10) {
-			returnValue = (allCount)/7;
+			returnValue = allCount/7;
 		}
 		
 		if(allCount>15) {
-			returnValue = (allCount)/8;
+			returnValue = allCount/8;
 		}
 		
 		if(allCount>25) {
-			returnValue = (allCount)/9;
+			returnValue = allCount/9;
 		}
 		
 		if(allCount>50) {
-			returnValue = (allCount)/20;
+			returnValue = allCount/20;
 		}
 		
 		if(allCount>70) {
-			returnValue = (allCount)/25;
+			returnValue = allCount/25;
 		}
 		
 		if(returnValue==0) {
@@ -863,24 +858,22 @@ public class GameLogic : MonoBehaviour {
 	}
 	
 	public int countPlayerTypes(string playerRule) {
-		int returnA = 0;
+		int count = 0;
 
-		int tmpCount = arrPlayers.Count;;
+		int tmpCount = arrPlayers.Count;
 		for(int n=0;n < tmpCount;n++) {				
 			Runner tmpPlayerObj = (Runner)arrPlayers[n];
 			if(tmpPlayerObj.activeObject && tmpPlayerObj.playerRule.Equals(playerRule)) {
-				returnA++;
+				count++;
 			}
 		}
 		
-		return returnA;
+		return count;
 	}
 	
 	public void checkForScores() {
 		if(this.gameStatus.Equals("game")) {
-			int tmpCount = 0;
-			
-			tmpCount = arrPlayers.Count;;
+			int tmpCount = arrPlayers.Count;
 			for(int n=0;n < tmpCount;n++) {				
 				Runner tmpPlayerObj = (Runner)arrPlayers[n];
 				
@@ -929,14 +922,12 @@ public class GameLogic : MonoBehaviour {
 	public void pointsForGods() {
 		if(this.gameStatus.Equals("game")) {
 			this.PlaySound("Kick");
-			int tmpCount = 0;
-			
-			tmpCount = arrPlayers.Count;;
+			int tmpCount = arrPlayers.Count;
 			for(int n=0;n < tmpCount;n++) {				
 				Runner tmpPlayerObj = (Runner)arrPlayers[n];				
 				if(tmpPlayerObj.activeObject) {	
 					if(tmpPlayerObj.playerRule.Equals("god")) {
-						tmpPlayerObj.addEvent("godbrinngingdownother");
+						tmpPlayerObj.addEvent("godbringingdownother");
 					}
 				}
 			}
@@ -949,7 +940,7 @@ public class GameLogic : MonoBehaviour {
 	}
 	
 	public Runner getPlayerScriptByDeviceId(string deviceId) {
-		int tmpCount = this.arrPlayers.Count;;
+		int tmpCount = this.arrPlayers.Count;
 		
 		if(tmpCount>0) {
 			for(int n=0;n < tmpCount;n++) {				
@@ -1037,9 +1028,7 @@ public class GameLogic : MonoBehaviour {
 		Runner gameobjB = getNearestRunnerByIndex(gameobjX, typeX, "game", 2);
 		
 		if(gameobjB!=null && gameobjB.playerStatus.Equals("game")) {
-			float diffVec = Vector3.Distance(gameobjB.transform.position, gameobjX.transform.position);
-			
-			return diffVec;
+			return Vector3.Distance(gameobjB.transform.position, gameobjX.transform.position);
 		}
 		
 		return -1;
@@ -1097,9 +1086,7 @@ public class GameLogic : MonoBehaviour {
 		
 		// DEBUG KEY
 		if(Input.GetKeyDown("1")) {
-				int tmpCount = 0;
-				
-				tmpCount = arrPlayers.Count;;
+				int tmpCount = arrPlayers.Count;
 				for(int n=0;n < tmpCount;n++) {				
 					Runner tmpPlayerObj = (Runner)arrPlayers[n];				
 					if(tmpPlayerObj.activeObject) {	
@@ -1220,7 +1207,7 @@ public class GameLogic : MonoBehaviour {
 		// Maps ranking position to list index. Positions must stay below 500, and runners with
 		// position -1 are skipped.
 		int[] highscores = new int[500];
-		for(int n=0;n < 500;n++) {
+		for(int n=0;n < highscores.Length;n++) {
 			highscores[n]=-1;
 		}
 		

@@ -1273,7 +1273,7 @@ public class Runner : MonoBehaviour
 		}
 		
 		
-		if (ev.Equals("godbrinngingdownother")) {
+		if (ev.Equals("godbringingdownother")) {
 			ShowMessage("+5", messageTime);
 			score = score + 5;
 		}
