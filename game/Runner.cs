@@ -353,17 +353,17 @@ public class Runner : MonoBehaviour
 				);	
 			}
 			
-			float colorRedLocal = (float) colorRed/255f;
-			float colorGreenLocal = (float) colorGreen/255f;
-			float colorBlueLocal = (float) colorBlue/255f;
+			float colorRedLocal = colorRed/255f;
+			float colorGreenLocal = colorGreen/255f;
+			float colorBlueLocal = colorBlue/255f;
 			displayRunnerObjectScript.color = new Color(colorRedLocal, colorGreenLocal, colorBlueLocal, 1f);
 			
 		}
 		
 		if (playerRule.Equals("god")) {
-			displayNameObject.transform.localPosition = new Vector3(displayNamePositionTop.x,displayNamePositionTop.y, displayNamePositionTop.z);
+			displayNameObject.transform.localPosition = displayNamePositionTop;
 		} else {
-			displayNameObject.transform.localPosition = new Vector3(displayNamePositionBottom.x,displayNamePositionBottom.y, displayNamePositionBottom.z);
+			displayNameObject.transform.localPosition = displayNamePositionBottom;
 			
 			// Non-god players are always reset to unit scale here, which undoes the god scaling
 			// once the rule goes back to runner.
@@ -450,29 +450,29 @@ public class Runner : MonoBehaviour
 			
 			if (playerStatus.Equals("game") == true) {
 				
-				float upThreshold = 0.25f;
+				float moveStep = 0.25f;
 				if (playerRule.Equals("god")) {
 					// Gods move twice as far per step (0.5 instead of 0.25); bots override both to
 					// 0.16.
-					upThreshold *= 2;
+					moveStep *= 2;
 				}
 				
 				if (isBot) {
-					upThreshold = 0.16f;	
+					moveStep = 0.16f;	
 				}
 				
 				if (directionLeft == true) {
-					transform.Translate(new Vector3(-upThreshold, 0f, 0f));
+					transform.Translate(new Vector3(-moveStep, 0f, 0f));
 				}
 				if (directionRight == true) {
-					transform.Translate(new Vector3(upThreshold, 0f, 0f));
+					transform.Translate(new Vector3(moveStep, 0f, 0f));
 				}
 				
 				if (directionUp == true) {
-					transform.Translate(new Vector3(0f,upThreshold, 0f));
+					transform.Translate(new Vector3(0f,moveStep, 0f));
 				}
 				if (directionDown == true) {
-					transform.Translate(new Vector3(0f,-upThreshold, 0f));
+					transform.Translate(new Vector3(0f,-moveStep, 0f));
 				}
 								
 			}
@@ -497,19 +497,17 @@ public class Runner : MonoBehaviour
 			
 			if (playerStatus.Equals("death") == true) {
 			     
-				float deadUpThreshold = -0.38f;
-				gameObject.transform.Translate(new Vector3(0f,deadUpThreshold, 0f));
+				float fallStep = -0.38f;
+				gameObject.transform.Translate(new Vector3(0f,fallStep, 0f));
 			     
-				float deadXChange = 0.1f;
-				
-				float upThreshold = 0.25f;
+				float moveStep = 0.25f;
 
 				
 				if (directionLeft == true) {
-					transform.Translate(new Vector3(-upThreshold, 0f, 0f));
+					transform.Translate(new Vector3(-moveStep, 0f, 0f));
 				}
 				if (directionRight == true) {
-					transform.Translate(new Vector3(upThreshold, 0f, 0f));
+					transform.Translate(new Vector3(moveStep, 0f, 0f));
 				}
 
 				// Falling below the field bottom is the respawn point: the runner returns to
@@ -806,13 +804,13 @@ public class Runner : MonoBehaviour
 		// be at least two characters long or Substring throws. "[setname:Bob]" becomes
 		// "setname:Bob".
 		string myCommandAction = actionandvalue.Substring(1, actionandvalue.Length-2);
-		int slpitCharPosition = myCommandAction.IndexOf(":");
+		int splitCharPosition = myCommandAction.IndexOf(":");
 		
-		if (slpitCharPosition != -1) {
+		if (splitCharPosition != -1) {
 			// "setname:Bob" yields action "setname" and value "Bob"; the action is returned as
 			// "[setname]".
-			string retAction = myCommandAction.Substring(0, slpitCharPosition);
-			string retValue = myCommandAction.Substring(slpitCharPosition+1);
+			string retAction = myCommandAction.Substring(0, splitCharPosition);
+			string retValue = myCommandAction.Substring(splitCharPosition+1);
 			
 			if (flagAction) {
 				return "[" + retAction + "]";
@@ -1040,7 +1038,7 @@ public class Runner : MonoBehaviour
 				// new object (move up) ... shows the bag-content
 				Vector3 boxShowBagMove = new Vector3(0f, 10f, 0f);
 				GameObject bagExtra = (GameObject) Instantiate(boxShowBagExtra, transform.position + boxShowBagMove, Quaternion.identity);
-				bagExtra.gameObject.transform.parent = GameObject.Find("Scene").transform;
+				bagExtra.transform.parent = GameObject.Find("Scene").transform;
 			}
 			
 			addTrigger(other.gameObject);
@@ -1222,24 +1220,18 @@ public class Runner : MonoBehaviour
 		// name can match several directions at once.
 		if (playerStatus.Equals("game")) {
 			
-			bool flagYes = false;
-			
 			if (triggerName.IndexOf("Up") != -1) {
 				transform.Translate(new Vector3(0f,0.2f,0f));
-				flagYes = true;
 			}
 			if (triggerName.IndexOf("Right") != -1) {
 				transform.Translate(new Vector3(0.2f,0,0));
-				flagYes = true;
 			}
 			if (triggerName.IndexOf("Left") != -1) {
 				transform.Translate(new Vector3(-0.2f,0,0));
-				flagYes = true;
 			}
 			
 			if (triggerName.IndexOf("Down") != -1) {
 				transform.Translate(new Vector3(0f,-0.2f,0));
-				flagYes = true;
 			}
 			
 		}
