@@ -76,10 +76,10 @@ public class Webserver : MonoBehaviour
 	/// </summary>
 	private string GetMimeTypeByFilename(string fileName)
 	{
-		int hasExtension = fileName.LastIndexOf(".");
-		if(hasExtension!=-1)
+		int dotPosition = fileName.LastIndexOf(".");
+		if(dotPosition!=-1)
         {
-               string fileType = fileName.Substring( hasExtension+1);
+               string fileType = fileName.Substring( dotPosition+1);
                if(fileType.Equals("html"))
                {
                     return "text/html";
@@ -147,19 +147,19 @@ public class Webserver : MonoBehaviour
                  
                    string separator=""+Path.DirectorySeparatorChar;
                    
-                   int forFileName=baseWebPathAsset.LastIndexOf(separator);
+                   int separatorPosition=baseWebPathAsset.LastIndexOf(separator);
                    
-                   if(forFileName!=-1)
+                   if(separatorPosition!=-1)
                    {
                     // On macOS this cuts two levels off dataPath so files are served from the
                     // folder that holds the .app. Example: "/Games/X.app/Contents" becomes
                     // "/Games/X.ap" here, then "/Games" on the next cut, then "/Games/" after the
                     // separator is added.
-                    baseWebPathAsset=baseWebPathAsset.Substring(0,  forFileName-1);
-                    forFileName=baseWebPathAsset.LastIndexOf(separator);
-                    if(forFileName!=-1)
+                    baseWebPathAsset=baseWebPathAsset.Substring(0,  separatorPosition-1);
+                    separatorPosition=baseWebPathAsset.LastIndexOf(separator);
+                    if(separatorPosition!=-1)
                     {
-                    baseWebPathAsset=baseWebPathAsset.Substring(0,  forFileName);
+                    baseWebPathAsset=baseWebPathAsset.Substring(0,  separatorPosition);
                     }
                    }
                    
@@ -272,15 +272,15 @@ public class Webserver : MonoBehaviour
         byte[] message = new byte[4096];
         int bytesRead;
 	   
-	    bool flagStops=true;
-        while(flagStops==true)
+	    bool keepReading=true;
+        while(keepReading==true)
         {
                 bytesRead = 0;
 
                 try
                 {
 				   //blocks until a client sends a message
-				   bytesRead = clientStream.Read(message, 0, 4096);
+				   bytesRead = clientStream.Read(message, 0, message.Length);
 				    messageId++;
 				   string request=ByteArrayToString(message);
 				    if(flagDebugLocal==true) 
@@ -376,7 +376,7 @@ public class Webserver : MonoBehaviour
                                
                                // Each connection serves a single request and is then closed. The
                                // break further down leaves the loop as well.
-                               flagStops=false;
+                               keepReading=false;
 
 						       string http_header=""; 
             					
@@ -430,7 +430,7 @@ public class Webserver : MonoBehaviour
 						                // Every open action for this client is drained into one
 						                // response. Example: actions "a" and "b" give the body
 						                // "a|b|".
-						                tmpActionClient=  GetNexOpenActionForClient( webfrontendClientStr);
+						                tmpActionClient=  GetNextOpenActionForClient( webfrontendClientStr);
 						                if(tmpActionClient!=null)
 						                {
 						                   // The service has to be aware that the lines is build with 
@@ -468,15 +468,15 @@ public class Webserver : MonoBehaviour
 						       if(flagDebugLocal==true)
 						       	 print("Webserver.Repsonse: found "+webServeFolder);
 						       	 
-						       string webfrontendClientStr2=GetMimeTypeByFilename(web_QueryFile);
+						       string mimeType=GetMimeTypeByFilename(web_QueryFile);
 						       
 						       // An unknown extension is treated as text, so it also goes through
 						       // placeholder replacement.
-						       if(webfrontendClientStr2.Equals(""))
+						       if(mimeType.Equals(""))
 						       {
-						        webfrontendClientStr2="text/plain";
+						        mimeType="text/plain";
 						       } // if empty 
-						       if(webfrontendClientStr2.Equals("text/plain")==true || webfrontendClientStr2.Equals("text/html")==true || webfrontendClientStr2.Equals("text/css")==true )
+						       if(mimeType.Equals("text/plain")==true || mimeType.Equals("text/html")==true || mimeType.Equals("text/css")==true )
 						       {
 
 						       // Response as html headers
@@ -485,9 +485,9 @@ public class Webserver : MonoBehaviour
 						       http_header+="Server: nanogames version 0.5\r\n";
 						       
 						        if(flagDebugLocal==true)
-						       			print("Webserver.response. MimeType: "+webfrontendClientStr2);
+						       			print("Webserver.response. MimeType: "+mimeType);
 						       		
-						       	http_header+="Content-Type: "+webfrontendClientStr2+"\r\n";
+						       	http_header+="Content-Type: "+mimeType+"\r\n";
 						       	http_header+="\r\n";
 						       		
 						       			// Text responses carry no Content-Length. The end of the
@@ -512,7 +512,7 @@ public class Webserver : MonoBehaviour
 						       			 
 						       				 SendMessage(  clientStream, readHtmlTemplate);
 						       			  
-						       } // if(webfrontendClientStr2.Equals("text/plain")==true)
+						       } // if(mimeType.Equals("text/plain")==true)
 						       else
 						       {
 						       
@@ -528,9 +528,9 @@ public class Webserver : MonoBehaviour
 						              http_header+="Server: nanogames version 0.5\r\n";
 
 						              if(flagDebugLocal==true)
-						              print("Webserver.response. MimeType: "+webfrontendClientStr2);
+						              print("Webserver.response. MimeType: "+mimeType);
 						       		
-						              http_header+="Content-Type: "+webfrontendClientStr2+"\r\n";
+						              http_header+="Content-Type: "+mimeType+"\r\n";
 						              // The length comes from the file size on disk, and the
 						              // header is sent before any body bytes.
 						              http_header+="Content-Length: "+content_length+"\r\n";
@@ -559,9 +559,9 @@ public class Webserver : MonoBehaviour
 						              {
 						               // A partial chunk is copied into an array of its exact
 						               // size, so only the bytes actually read are written.
-						               byte[] encryption=new byte[bytes_read];
-						               Array.Copy( buffer, 0, encryption, 0, bytes_read);
-						               bw.Write(encryption);
+						               byte[] partialBuffer=new byte[bytes_read];
+						               Array.Copy( buffer, 0, partialBuffer, 0, bytes_read);
+						               bw.Write(partialBuffer);
 						               
 						              } // write less  
 						             } // while 
@@ -593,7 +593,7 @@ public class Webserver : MonoBehaviour
 				       	 print("Webserver.TCPServer.Disconnected 2");
                     break;
                 }
-        }// while keepStopping
+        }// while keepReading
  
         // Closing the connection is what ends a text response for the browser.
         tcpClient.Close();
@@ -645,7 +645,7 @@ public class Webserver : MonoBehaviour
     #endregion
 
 
-  public Webserver.ActionToWebserverClient GetNexOpenActionForClient(string actionclient)
+  public Webserver.ActionToWebserverClient GetNextOpenActionForClient(string actionclient)
     {
      if(prefUserInteraction)
       {
