@@ -570,10 +570,10 @@ public class GameLogic : MonoBehaviour {
 			
 			objScript.UpdateDisplayScripts();
 			
-			tk2dTextMesh stationsText = objScript.displayNameObjectScript;
+			tk2dTextMesh nameText = objScript.displayNameObjectScript;
 			// AddNewPlayer has already advanced playerId at this point.
-			stationsText.text = "NR."+this.playerId;
-			stationsText.Commit();
+			nameText.text = "NR."+this.playerId;
+			nameText.Commit();
 			
 			objScript.ReactivatePlayer();
 			
@@ -961,8 +961,6 @@ public class GameLogic : MonoBehaviour {
 	/// takes number 1 when it matches, which makes index 2 the nearest other runner.
 	/// </summary>
 	public Runner getNearestRunnerByIndex(Runner runnerScriptObj, string playerRule, string playerStatus, int index) {
-		Runner runnerScriptReturn = null;
-		
 		bool ownIsFound = false;
 		
 		int tmpCount = this.arrPlayers.Count;
@@ -1024,11 +1022,11 @@ public class GameLogic : MonoBehaviour {
 	/// This gives the distance to the nearest other runner of the given rule with status "game", or
 	/// -1 when none exists.
 	/// </summary>
-	public float distanceToNextObject(Runner gameobjX, string typeX) {
-		Runner gameobjB = getNearestRunnerByIndex(gameobjX, typeX, "game", 2);
+	public float distanceToNextObject(Runner runner, string playerRule) {
+		Runner nextRunner = getNearestRunnerByIndex(runner, playerRule, "game", 2);
 		
-		if(gameobjB!=null && gameobjB.playerStatus.Equals("game")) {
-			return Vector3.Distance(gameobjB.transform.position, gameobjX.transform.position);
+		if(nextRunner!=null && nextRunner.playerStatus.Equals("game")) {
+			return Vector3.Distance(nextRunner.transform.position, runner.transform.position);
 		}
 		
 		return -1;

@@ -942,12 +942,12 @@ public class Runner : MonoBehaviour
 					if (
 						Random.Range(0f, 50f) < 5f
 						) {
-						float xDown = Random.Range(0f, 20f);
-						if (xDown < 3f) {
+						float directionRoll = Random.Range(0f, 20f);
+						if (directionRoll < 3f) {
 							directionLeft = false;
 							directionRight = true;
 						} else {
-							if (xDown < 6f) {
+							if (directionRoll < 6f) {
 								directionLeft = true;
 								directionRight = false;
 							} else {
